@@ -6,20 +6,6 @@ using System.IO;
 
 using Aspose;
 using Aspose.Words;
-using Aspose.Words.Drawing;
-using Aspose.Words.Fields;
-using Aspose.Words.Markup;
-using Aspose.Words.Math;
-using Aspose.Words.Replacing;
-using Aspose.Words.Tables;
-using Aspose.Words.Layout;
-using Aspose.Words.Themes;
-using Aspose.Words.Settings;
-using Aspose.Words.Rendering;
-using Aspose.Words.Reporting;
-using Aspose.Words.Properties;
-using Aspose.Words.Lists;
-using Aspose.Words.Notes;
 using Aspose.Words.Loading;
 
 using Aspose.Cells;
@@ -55,10 +41,10 @@ namespace convertservice
                         try
                         {
                             Aspose.Words.FileFormatInfo fileInfo = Aspose.Words.FileFormatUtil.DetectFileFormat(strOtherPath);
-                            Aspose.Words.Document wordDoc = new Aspose.Words.Document(strOtherPath);
                             //需要解密
                             if (fileInfo.IsEncrypted)
                                 return -1;
+                            Aspose.Words.Document wordDoc = new Aspose.Words.Document(strOtherPath);
                             return wordDoc.PageCount;
                         }
                         catch (Exception ex)
@@ -123,7 +109,7 @@ namespace convertservice
                 }
                 else if (pageRange.Count == 2 )
                 {
-                    iPageIndex = pageRange[0] >= iPageCount ? iPageCount - 1 : pageRange[0];
+                    iPageIndex = pageRange[0] > iPageCount ? iPageCount - 1 : pageRange[0];
                     iPageCount = pageRange[1] > iPageCount ? iPageCount : pageRange[1];
                     saveOps.PageIndex = iPageIndex - 1;
                     saveOps.PageCount = iPageCount - iPageIndex + 1;
@@ -147,7 +133,7 @@ namespace convertservice
             Aspose.Words.Saving.ImageSaveOptions saveOps = new Aspose.Words.Saving.ImageSaveOptions(Aspose.Words.SaveFormat.Png);
             saveOps.PageCount = 1;
             saveOps.Resolution = 300;
-            string strPath = Path.GetDirectoryName(strExportPath) + "\\";
+            string strPath = Path.GetDirectoryName(strExportPath) + Path.DirectorySeparatorChar;
             int pageCount = wordDoc.PageCount > 2 ? 2 : wordDoc.PageCount;
             for (int pageIndex = 0; pageIndex < pageCount; pageIndex++)
             {

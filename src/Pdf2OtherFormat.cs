@@ -269,7 +269,7 @@ namespace convertservice
                 }
             }
 
-            string strExportDir = Path.GetDirectoryName(strExportPath) + "\\";
+            string strExportDir = Path.GetDirectoryName(strExportPath) + Path.DirectorySeparatorChar;
             string strExportPureFileName = Path.GetFileName(strExportPath);
             if (true == bOneImage)
             {
@@ -314,7 +314,7 @@ namespace convertservice
                 }
             }
 
-            string strExportDir = Path.GetDirectoryName(strExportPath) + "\\";
+            string strExportDir = Path.GetDirectoryName(strExportPath) + Path.DirectorySeparatorChar;
             string strExportPureFileName = Path.GetFileName(strExportPath);
             if (true == bOneImage)
             {
@@ -359,7 +359,7 @@ namespace convertservice
                 }
             }
 
-            string strExportDir = Path.GetDirectoryName(strExportPath) + "\\";
+            string strExportDir = Path.GetDirectoryName(strExportPath) + Path.DirectorySeparatorChar;
             string strExportPureFileName = Path.GetFileName(strExportPath);
             if (true == bOneImage)
             {
@@ -404,7 +404,7 @@ namespace convertservice
                 }
             }
 
-            string strExportDir = Path.GetDirectoryName(strExportPath) + "\\";
+            string strExportDir = Path.GetDirectoryName(strExportPath) + Path.DirectorySeparatorChar;
             string strExportPureFileName = Path.GetFileName(strExportPath);
             if (true == bOneImage)
             {
@@ -432,7 +432,7 @@ namespace convertservice
             List<Bitmap> lstbmp = new List<Bitmap>();
             bool bMulFile = false;
             int FileIndex = 1;
-            string strExportDir = Path.GetDirectoryName(strExportPath) + "\\";
+            string strExportDir = Path.GetDirectoryName(strExportPath) + Path.DirectorySeparatorChar;
             string strExportPureFileName = Path.GetFileName(strExportPath);
             foreach (string strImagePath in lstImagePath)
             {
