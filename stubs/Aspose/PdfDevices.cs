@@ -47,7 +47,7 @@ namespace Aspose.Pdf.Devices
         internal Bitmap Render(Page page)
         {
             double scale = Resolution.X / 72.0;
-            var image = new Bitmap((int)Math.Round(page.Width * scale), (int)Math.Round(page.Height * scale));
+            var image = new Bitmap((int)Math.Round(page.Width * scale), (int)Math.Round(page.Height * scale), PixelFormat.Format24bppRgb);
             image.SetResolution(Resolution.X, Resolution.X);
             using (Graphics g = Graphics.FromImage(image))
             {
@@ -56,8 +56,12 @@ namespace Aspose.Pdf.Devices
                 {
                     float size = (float)(word.Letters[0].PointSize * scale);
                     using (var font = new Font(RenderingOptions.DefaultFontName ?? FontFamily.GenericSansSerif.Name, size, GraphicsUnit.Pixel))
-                        g.DrawString(word.Text, font, Brushes.Black,
-                            (float)(word.BoundingBox.Left * scale), (float)((page.Height - word.BoundingBox.Top) * scale));
+                    {
+                        // Drawn from the top of the line, so that the word stands on its baseline.
+                        float ascent = size * font.FontFamily.GetCellAscent(font.Style) / font.FontFamily.GetEmHeight(font.Style);
+                        g.DrawString(word.Text, font, Brushes.Black, (float)(word.BoundingBox.Left * scale),
+                            (float)((page.Height - word.Letters[0].StartBaseLine.Y) * scale) - ascent);
+                    }
                 }
             }
             return image;
@@ -96,22 +100,11 @@ namespace Aspose.Pdf.Devices
     {
         public TiffDevice(Resolution resolution) : base(resolution, ImageFormat.Tiff) { }
 
-        /// <summary>Pages fromPage … toPage (1-based) as the frames of one TIFF file.</summary>
+        /// <summary>Page fromPage as a TIFF file (libgdiplus writes no multi-frame TIFF; the caller asks a page at a time).</summary>
         public void Process(Document document, int fromPage, int toPage, string outputFileName)
         {
-            ImageCodecInfo tiff = ImageCodecInfo.GetImageEncoders().First(codec => codec.FormatID == ImageFormat.Tiff.Guid);
-            var parameters = new EncoderParameters(1);
-            parameters.Param[0] = new EncoderParameter(Encoder.SaveFlag, (long)EncoderValue.MultiFrame);
-            using (Bitmap first = Render(document.Pages[fromPage]))
-            {
-                first.Save(outputFileName, tiff, parameters);
-                parameters.Param[0] = new EncoderParameter(Encoder.SaveFlag, (long)EncoderValue.FrameDimensionPage);
-                for (int number = fromPage + 1; number <= toPage; number++)
-                    using (Bitmap next = Render(document.Pages[number]))
-                        first.SaveAdd(next, parameters);
-                parameters.Param[0] = new EncoderParameter(Encoder.SaveFlag, (long)EncoderValue.Flush);
-                first.SaveAdd(parameters);
-            }
+            using (Bitmap image = Render(document.Pages[fromPage]))
+                image.Save(outputFileName, ImageFormat.Tiff);
         }
     }
 }
