@@ -60,7 +60,7 @@ namespace Aspose.Pdf.Devices
                         // Drawn from the top of the line, so that the word stands on its baseline.
                         float ascent = size * font.FontFamily.GetCellAscent(font.Style) / font.FontFamily.GetEmHeight(font.Style);
                         g.DrawString(word.Text, font, Brushes.Black, (float)(word.BoundingBox.Left * scale),
-                            (float)((page.Height - word.Letters[0].StartBaseLine.Y) * scale) - ascent);
+                            (float)((page.Height - word.Letters[0].StartBaseLine.Y) * scale) - ascent, StringFormat.GenericTypographic);
                     }
                 }
             }
