@@ -125,7 +125,7 @@ namespace convertservice.Tests
                 Assert.Equal(2, pdf.NumberOfPages);
                 UglyToad.PdfPig.Content.Page page = pdf.GetPage(2);
                 Assert.Equal(new[] { pageWidth, pageHeight }, new[] { page.Width, page.Height }.Select(v => Math.Round(v, 1)));
-                var bounds = page.GetImages().Single().Bounds;
+                var bounds = page.GetImages().Single().BoundingBox;
                 // Fitted inside the margins, centred; the aspect ratio kept.
                 Assert.Equal(pageWidth / 2, bounds.Centroid.X, 1);
                 Assert.Equal(pageHeight / 2, bounds.Centroid.Y, 1);

@@ -60,7 +60,7 @@ namespace convertservice.Tests
                     Assert.Equal(formats[format - 13].Guid, image.RawFormat.Guid);
                     Assert.Equal(new Size(1190, 1684), image.Size);
                     // "Page N top" stands 72 pt from the left, its baseline 72 pt from the top: 144 px, 144 px.
-                    Assert.True(Enumerable.Range(144, 60).Any(x => image.GetPixel(x, 140).GetBrightness() < 0.5f));
+                    Assert.Contains(Enumerable.Range(144, 60), x => image.GetPixel(x, 140).GetBrightness() < 0.5f);
                     Assert.Equal(1f, image.GetPixel(600, 800).GetBrightness());
                 }
             Assert.False(File.Exists(output));
