@@ -70,8 +70,8 @@ namespace convertservice
                     {
                         try
                         {
-                            Presentation ppt = new Presentation(strOtherPath);
-                            return ppt.Slides.Count;
+                            using (Presentation ppt = new Presentation(strOtherPath))
+                                return ppt.Slides.Count;
                         }
                         catch (Exception ex)
                         {
@@ -162,6 +162,7 @@ namespace convertservice
                     pptPres.Slides.RemoveAt(0);
                     pptPres.SlideSize.SetSize(ppt.SlideSize.Size.Width, ppt.SlideSize.Size.Height, Aspose.Slides.SlideSizeScaleType.EnsureFit);
                     pptPres.Slides.AddClone(ppt.Slides[0]);
+                    ppt.Dispose();
                     ppt = pptPres;
                 }
                 else
@@ -207,6 +208,7 @@ namespace convertservice
                     pageBook.Worksheets.Clear();
                     Worksheet s = pageBook.Worksheets.Add(sheet.Name);
                     s.Copy(sheet);
+                    book.Dispose();
                     book = pageBook;
                 }
                 else
@@ -420,6 +422,7 @@ namespace convertservice
                     doc.Save(strExportPath);
                 }
             }
+            doc.Dispose();
 
             return 0;
         }

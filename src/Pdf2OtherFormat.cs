@@ -543,6 +543,7 @@ namespace convertservice
             EExportFormat iExportFormat = (EExportFormat)((int)jObj["iExportFormat"]);
             string strPdfPath = jObj["p1"].ToString();
             Document pdf = new Document(strPdfPath);
+            Document pdfSource = pdf;
 
             switch (iExportFormat)
             {
@@ -647,10 +648,12 @@ namespace convertservice
                     break;
                 default:
                     //ret_code:-1 unknown export format
+                    pdf.Dispose();
                     return -1;
             }
             pdf.FreeMemory();
             pdf.Dispose();
+            pdfSource.Dispose();
             return 0;
         }
     }
