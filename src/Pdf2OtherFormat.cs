@@ -33,25 +33,25 @@ namespace convertservice
                 }
             }
 
-            DocSaveOptions saveOptions2 = new DocSaveOptions();
+            DocSaveOptions saveOptions = new DocSaveOptions();
             if (true == bEasyEdit)
             {
-                saveOptions2.Mode = DocSaveOptions.RecognitionMode.Flow;
+                saveOptions.Mode = DocSaveOptions.RecognitionMode.Flow;
             }
             else
             {
-                saveOptions2.Mode = DocSaveOptions.RecognitionMode.Textbox;
+                saveOptions.Mode = DocSaveOptions.RecognitionMode.Textbox;
             }
-            saveOptions2.Format = DocSaveOptions.DocFormat.Doc;
-            saveOptions2.RelativeHorizontalProximity = 2.5f;
-            saveOptions2.RecognizeBullets = true;
+            saveOptions.Format = DocSaveOptions.DocFormat.Doc;
+            saveOptions.RelativeHorizontalProximity = 2.5f;
+            saveOptions.RecognizeBullets = true;
             bool bException = false;
             int limit = 2;
             for (int trycount = 0; trycount < 1 || (trycount < limit && bException); trycount++)
             {
                 try
                 {
-                    pdf.Save(strExportPath, saveOptions2);
+                    pdf.Save(strExportPath, saveOptions);
                 }
                 catch (System.Exception ex)
                 {
