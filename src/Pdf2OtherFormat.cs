@@ -540,12 +540,12 @@ namespace convertservice
         public enum EExportFormat { DOC = 7, DOCX, XLS, XLSX, TXT, PPTX, JPG, PNG, BMP, TIFF, HTML };
         public static int pdf_2_other_format(ref JObject jObj)
         {
-            EExportFormat iExportFormat = (EExportFormat)((int)jObj["iExportFormat"]);
+            EExportFormat eExportFormat = (EExportFormat)(int)jObj["iExportFormat"];
             string strPdfPath = jObj["p1"].ToString();
             Document pdf = new Document(strPdfPath);
             Document pdfSource = pdf;
 
-            switch (iExportFormat)
+            switch (eExportFormat)
             {
                 case EExportFormat.DOC:
                 case EExportFormat.DOCX:
@@ -559,15 +559,15 @@ namespace convertservice
                             lstDelPages = value.ToObject<List<int>>();
                         }
                         bool bEasyEdit = (bool)jObj["p4"];
-                        if (iExportFormat == EExportFormat.DOC)
+                        if (eExportFormat == EExportFormat.DOC)
                         {
                             pdf_2_doc(ref pdf, ref strExportPath, ref lstDelPages, bEasyEdit);
                         }
-                        else if (iExportFormat == EExportFormat.DOCX)
+                        else if (eExportFormat == EExportFormat.DOCX)
                         {
                             pdf_2_docx(ref pdf, ref strExportPath, ref lstDelPages, bEasyEdit);
                         }
-                        else if (iExportFormat == EExportFormat.PPTX)
+                        else if (eExportFormat == EExportFormat.PPTX)
                         {
                             pdf_2_pptx(ref pdf, ref strExportPath, ref lstDelPages, bEasyEdit);
                         }
@@ -584,11 +584,11 @@ namespace convertservice
                             lstDelPages = value.ToObject<List<int>>();
                         }
                         bool bToOneSheet = (bool)jObj["p4"];
-                        if (iExportFormat == EExportFormat.XLS)
+                        if (eExportFormat == EExportFormat.XLS)
                         {
                             pdf_2_xls(ref pdf, ref strExportPath, ref lstDelPages, bToOneSheet);
                         }
-                        else if (iExportFormat == EExportFormat.XLSX)
+                        else if (eExportFormat == EExportFormat.XLSX)
                         {
                             pdf_2_xlsx(ref pdf, ref strExportPath, ref lstDelPages, bToOneSheet);
                         }
@@ -604,11 +604,11 @@ namespace convertservice
                         {
                             lstDelPages = value.ToObject<List<int>>();
                         }
-                        if (iExportFormat == EExportFormat.TXT)
+                        if (eExportFormat == EExportFormat.TXT)
                         {
                             pdf_2_txt(ref pdf, ref strExportPath, ref lstDelPages);
                         }
-                        else if (iExportFormat == EExportFormat.HTML)
+                        else if (eExportFormat == EExportFormat.HTML)
                         {
                             pdf_2_html(ref pdf, ref strExportPath, ref lstDelPages);
                         }
@@ -628,19 +628,19 @@ namespace convertservice
                         }
                         bool bOneImage = (bool)jObj["p4"];
                         int iResolution = (int)jObj["p5"];
-                        if (iExportFormat == EExportFormat.PNG)
+                        if (eExportFormat == EExportFormat.PNG)
                         {
                             pdf_2_png(ref pdf, ref strExportPath, ref lstDelPages, bOneImage, iResolution);
                         }
-                        else if (iExportFormat == EExportFormat.JPG)
+                        else if (eExportFormat == EExportFormat.JPG)
                         {
                             pdf_2_jpg(ref pdf, ref strExportPath, ref lstDelPages, bOneImage, iResolution);
                         }
-                        else if (iExportFormat == EExportFormat.BMP)
+                        else if (eExportFormat == EExportFormat.BMP)
                         {
                             pdf_2_bmp(ref pdf, ref strExportPath, ref lstDelPages, bOneImage, iResolution);
                         }
-                        else if (iExportFormat == EExportFormat.TIFF)
+                        else if (eExportFormat == EExportFormat.TIFF)
                         {
                             pdf_2_tiff(ref pdf, ref strExportPath, ref lstDelPages, bOneImage, iResolution);
                         }
