@@ -206,8 +206,8 @@ namespace convertservice
                     Worksheet sheet = book.Worksheets[0];
                     Workbook pageBook = new Workbook();
                     pageBook.Worksheets.Clear();
-                    Worksheet s = pageBook.Worksheets.Add(sheet.Name);
-                    s.Copy(sheet);
+                    Worksheet pageSheet = pageBook.Worksheets.Add(sheet.Name);
+                    pageSheet.Copy(sheet);
                     book.Dispose();
                     book = pageBook;
                 }
