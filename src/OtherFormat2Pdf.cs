@@ -315,13 +315,13 @@ namespace convertservice
                 string outputPath = string.Empty;
                 int iZoomDire = 0;
                 List<String> lstTempZoomPic = new List<string>();
-                foreach (string temp in lstImagePath)
+                foreach (string strImagePath in lstImagePath)
                 {
                     iZoomDire++;
                     //build zoompic path
-                    outputPath = Path.Combine(ZoomDirePath, Path.GetFileNameWithoutExtension(temp) + "_" + iZoomDire + ".jpg");
+                    outputPath = Path.Combine(ZoomDirePath, Path.GetFileNameWithoutExtension(strImagePath) + "_" + iZoomDire + ".jpg");
                     //generaze zoompic
-                    utility.ZoomAuto(temp, outputPath, 2048, 2048);
+                    utility.ZoomAuto(strImagePath, outputPath, 2048, 2048);
                     lstTempZoomPic.Add(outputPath);
                 }
                 //list replace
@@ -333,77 +333,77 @@ namespace convertservice
 
             foreach (string path in lstImagePath)
             {
-                double tempX = 0;
-                double tempY = 0;
-                double tempX1 = 200;
-                double tempY1 = 200;
-                Stream s = null;
-                System.Drawing.Image m = null;
+                double llx = 0;
+                double lly = 0;
+                double urx = 200;
+                double ury = 200;
+                Stream picStream = null;
+                System.Drawing.Image image = null;
                 Aspose.Pdf.Page page = doc.Pages.Add();
                 using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                     byte[] picByte = new byte[fs.Length];
                     fs.Read(picByte, 0, picByte.Length);
-                    s = new MemoryStream(picByte);
+                    picStream = new MemoryStream(picByte);
 
-                    s.Read(picByte, 0, picByte.Length);
-                    s.Seek(0, SeekOrigin.Begin);
+                    picStream.Read(picByte, 0, picByte.Length);
+                    picStream.Seek(0, SeekOrigin.Begin);
                 }
-                m = System.Drawing.Image.FromStream(s, true);
+                image = System.Drawing.Image.FromStream(picStream, true);
 
                 var stream = new MemoryStream();
-                m.Save(stream, System.Drawing.Imaging.ImageFormat.Jpeg);
+                image.Save(stream, System.Drawing.Imaging.ImageFormat.Jpeg);
                 if (!bVertical)//不进行水平化
                 {
-                    page.SetPageSize(m.Width, m.Height);
-                    tempX1 = m.Width;
-                    tempY1 = m.Height;
+                    page.SetPageSize(image.Width, image.Height);
+                    urx = image.Width;
+                    ury = image.Height;
                 }
                 else
                 {
-                    double x = 0;
-                    double y = 0;
-                    double x1 = 0;
-                    double y1 = 0;
+                    double marginX = 0;
+                    double marginY = 0;
+                    double pageWidth = 0;
+                    double pageHeight = 0;
                     if (iVertical == 0) //水平 
                     {
-                        x = 50;
-                        y = 80;
-                        x1 = 597.6;
-                        y1 = 842.4;
+                        marginX = 50;
+                        marginY = 80;
+                        pageWidth = 597.6;
+                        pageHeight = 842.4;
                     }
                     else// 垂直
                     {
-                        x = 70;
-                        y = 20;
-                        x1 = 842.4;
-                        y1 = 597.6;
+                        marginX = 70;
+                        marginY = 20;
+                        pageWidth = 842.4;
+                        pageHeight = 597.6;
                     }
-                    page.SetPageSize(x1, y1);
-                    double width = m.Width / (x1 - x * 2);
-                    double height = m.Height / (y1 - y * 2);
-                    double zoom = width > height ? width : height;//最大缩放比
-                    double width1 = m.Width / zoom;
-                    double height1 = m.Height / zoom;
-                    if (width > height)//宽度缩放比大。  宽度顶A4 
+                    page.SetPageSize(pageWidth, pageHeight);
+                    double widthZoom = image.Width / (pageWidth - marginX * 2);
+                    double heightZoom = image.Height / (pageHeight - marginY * 2);
+                    double zoom = widthZoom > heightZoom ? widthZoom : heightZoom;//最大缩放比
+                    double zoomedWidth = image.Width / zoom;
+                    double zoomedHeight = image.Height / zoom;
+                    if (widthZoom > heightZoom)//宽度缩放比大。  宽度顶A4 
                     {
-                        tempX = x;
-                        tempY = (y1 - height1) / 2;
-                        tempX1 = x1 - x;
-                        tempY1 = y1 - (y1 - height1) / 2;
+                        llx = marginX;
+                        lly = (pageHeight - zoomedHeight) / 2;
+                        urx = pageWidth - marginX;
+                        ury = pageHeight - (pageHeight - zoomedHeight) / 2;
                     }
                     else //高度顶A4 按高度比例
                     {
-                        tempX = (x1 - width1) / 2;
-                        tempY = y;
-                        tempX1 = x1 - (x1 - width1) / 2;
-                        tempY1 = y1 - y;
+                        llx = (pageWidth - zoomedWidth) / 2;
+                        lly = marginY;
+                        urx = pageWidth - (pageWidth - zoomedWidth) / 2;
+                        ury = pageHeight - marginY;
                     }
                 }
 
                 page.Resources.Images.Add(stream);
                 page.Contents.Add(new Aspose.Pdf.Operators.GSave());
-                var rectangle = new Aspose.Pdf.Rectangle(tempX, tempY, tempX1, tempY1);
+                var rectangle = new Aspose.Pdf.Rectangle(llx, lly, urx, ury);
                 var matrix = new Aspose.Pdf.Matrix(new[] { rectangle.URX - rectangle.LLX, 0, 0, rectangle.URY - rectangle.LLY, rectangle.LLX, rectangle.LLY });
                 page.Contents.Add(new Aspose.Pdf.Operators.ConcatenateMatrix(matrix));
                 var ximage = page.Resources.Images[page.Resources.Images.Count];
@@ -412,10 +412,10 @@ namespace convertservice
                 stream.Close();
                 stream.Dispose();
                 i++;
-                if (s != null || m != null)
+                if (picStream != null || image != null)
                 {
-                    s.Dispose();
-                    m.Dispose();
+                    picStream.Dispose();
+                    image.Dispose();
                 }
                 if (i > 0)
                 {
